@@ -1,0 +1,10 @@
+namespace MelneVel
+{
+    /// <summary>
+    /// The enum name is used as the string key in RSyncConfigurations.
+    /// </summary>
+    public enum RSyncConfigurationKeys
+    {
+        Synchronizer
+    }
+}
