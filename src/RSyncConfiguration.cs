@@ -71,9 +71,9 @@ namespace MelneVel
             if (delta.Size == 0)
                 return false;
 
-            // This is the ratio of file size to delta size, not a percentage; for example, a
-            // 1000-byte file with a 50-byte delta gives 20, which passes the default limit of 100.
-            return ((double)fileSize / (double)delta.Size) <= MaxFileChangePercentage;
+            // The delta's size as a percentage of the file's size; for example, a 1000-byte file
+            // with a 50-byte delta gives 5, which passes the default limit of 100.
+            return ((double)delta.Size / (double)fileSize * 100.0d) <= MaxFileChangePercentage;
         }
 
         public bool NeedsChunking(BraberiaFileSignature signature)

@@ -39,11 +39,17 @@ namespace MelneVel.Tests
         }
 
         [Fact]
-        public void DeltaIsSentOnlyWhenEnabledAndNotEmpty()
+        public void DeltaIsSentWhenEnabledNotEmptyAndWithinTheChangePercentage()
         {
             var config = new RSyncConfiguration();
 
+            Assert.True(config.RequiresRsync(1000000, new BraberiaFileDelta(new byte[100])));
+            Assert.True(config.RequiresRsync(1000, new BraberiaFileDelta(new byte[1000])));
+            Assert.False(config.RequiresRsync(1000, new BraberiaFileDelta(new byte[1200])));
             Assert.False(config.RequiresRsync(1000, new BraberiaFileDelta()));
+            config.MaxFileChangePercentage = 10;
+            Assert.True(config.RequiresRsync(1000, new BraberiaFileDelta(new byte[100])));
+            Assert.False(config.RequiresRsync(1000, new BraberiaFileDelta(new byte[101])));
             config.IsRsyncEnabled = false;
             Assert.False(config.RequiresRsync(1000, new BraberiaFileDelta(new byte[100])));
         }
