@@ -99,7 +99,7 @@ namespace MelneVel
             {
                 // FileMode.Open throws if the file is missing, and that error is rethrown as a
                 // plain Exception.
-                fileStream = new FileStream(filePath, FileMode.Open);
+                fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 
                 return ComputeSignature(fileStream, settings);
             }
@@ -226,8 +226,10 @@ namespace MelneVel
         }
         public static BraberiaFileDelta ComputeDelta(BraberiaFileSignature signature, BraberiaFile newFile)
         {
-            // The stream from GetStream is not disposed here.
-            return new BraberiaFileDelta(Librsync.ComputeDelta(new MemoryStream(signature.Signature), newFile.GetStream()));
+            using (var stream = newFile.GetStream())
+            {
+                return new BraberiaFileDelta(Librsync.ComputeDelta(new MemoryStream(signature.Signature), stream));
+            }
         }
 
         /// <summary>
@@ -240,7 +242,7 @@ namespace MelneVel
 
             try
             {
-                newFileStream = new FileStream(newFilePath, FileMode.Open);
+                newFileStream = new FileStream(newFilePath, FileMode.Open, FileAccess.Read);
                 return new BraberiaFileDelta(Librsync.ComputeDelta(encodedOldFileStream, newFileStream));
             }
             catch (Exception e)
@@ -357,7 +359,7 @@ namespace MelneVel
             {
                 // The FileStream is left open for the returned stream; whoever consumes the result
                 // should dispose it.
-                return Librsync.ApplyDelta(new FileStream(originalFilePath, FileMode.Open), deltaStream);
+                return Librsync.ApplyDelta(new FileStream(originalFilePath, FileMode.Open, FileAccess.Read), deltaStream);
             }
             catch (Exception e)
             {

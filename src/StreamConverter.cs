@@ -35,14 +35,16 @@ namespace MelneVel
             return ToBytes(stream).ToList();
         }
         /// <summary>
-        /// Rewinds to the start and needs a seekable stream; a single Read may return fewer bytes
-        /// than requested, and lengths above int range overflow the cast.
+        /// Rewinds to the start and needs a seekable stream; lengths above int range overflow the
+        /// array size.
         /// </summary>
         public static string ToString(Stream stream)
         {
             byte[] bytes = new byte[stream.Length];
             stream.Position = 0;
-            stream.Read(bytes, 0, (int)stream.Length);
+            int offset = 0, read;
+            while (offset < bytes.Length && (read = stream.Read(bytes, offset, bytes.Length - offset)) > 0)
+                offset += read;
             // ASCII decoding turns bytes above 127 into '?', so this is lossy for binary content.
             return Encoding.ASCII.GetString(bytes);
         }

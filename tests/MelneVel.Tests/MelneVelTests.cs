@@ -66,6 +66,8 @@ namespace MelneVel.Tests
             Assert.InRange(expected.Length, 1, _New.Length / 10);
             Assert.Equal(expected, MelneVel.ComputeDelta(signature, new MemoryStream(_New)).Delta);
             Assert.Equal(expected, MelneVel.ComputeDelta(signature, new BraberiaFile(_NewPath)).Delta);
+            // The wrapped file's stream is released: nothing still holds the file open.
+            new FileStream(_NewPath, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
             Assert.Equal(expected, MelneVel.ComputeDeltaFromPath(signature, _NewPath).Delta);
             Assert.Equal(expected, MelneVel.ComputeDeltaFromPath(signature, _NewPath, new FileSystem()).Delta);
             Assert.Equal(MelneVel.ComputeDeltaFromBytes(signature, Encoding.ASCII.GetBytes("some text")).Delta,
