@@ -35,16 +35,12 @@ namespace MelneVel
             return ToBytes(stream).ToList();
         }
         /// <summary>
-        /// Rewinds to the start and needs a seekable stream; lengths above int range overflow the
-        /// array size.
+        /// Rewinds to the start and needs a seekable stream.
         /// </summary>
         public static string ToString(Stream stream)
         {
-            byte[] bytes = new byte[stream.Length];
             stream.Position = 0;
-            int offset = 0, read;
-            while (offset < bytes.Length && (read = stream.Read(bytes, offset, bytes.Length - offset)) > 0)
-                offset += read;
+            byte[] bytes = ToBytes(stream);
             // ASCII decoding turns bytes above 127 into '?', so this is lossy for binary content.
             return Encoding.ASCII.GetString(bytes);
         }
