@@ -73,7 +73,7 @@ namespace MelneVel
 
             // The delta's size as a percentage of the file's size; for example, a 1000-byte file
             // with a 50-byte delta gives 5, which passes the default limit of 100.
-            return ((double)delta.Size / (double)fileSize * 100.0d) <= MaxFileChangePercentage;
+            return ((double)delta.Size / fileSize * 100.0d) <= MaxFileChangePercentage;
         }
 
         public bool NeedsChunking(BraberiaFileSignature signature)

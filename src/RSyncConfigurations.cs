@@ -70,7 +70,7 @@ namespace MelneVel
         public IRSyncConfiguration GetConfig(RSyncConfigurationKeys key)
         {
             var s = key.ToString();
-            if (_Configurations.ContainsKey(s.ToString()))
+            if (_Configurations.ContainsKey(s))
                 return _Configurations[s];
 
             return RSyncConfiguration.GetDefault();
