@@ -15,7 +15,6 @@ namespace MelneVel
         /// </summary>
         public static byte[] ToBytes(Stream stream)
         {
-            var bytes = new byte[0];
             using (MemoryStream ms = new MemoryStream())
             {
                 byte[] chunk = new byte[2048];
@@ -25,10 +24,8 @@ namespace MelneVel
                     ms.Write(chunk, 0, bytesRead);
                 }
 
-                bytes = ms.ToArray();
+                return ms.ToArray();
             }
-
-            return bytes;
         }
         public static IEnumerable<byte> ToByteList(Stream stream)
         {
@@ -40,9 +37,8 @@ namespace MelneVel
         public static string ToString(Stream stream)
         {
             stream.Position = 0;
-            byte[] bytes = ToBytes(stream);
             // ASCII decoding turns bytes above 127 into '?', so this is lossy for binary content.
-            return Encoding.ASCII.GetString(bytes);
+            return Encoding.ASCII.GetString(ToBytes(stream));
         }
     }
 }

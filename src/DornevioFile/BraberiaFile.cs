@@ -119,9 +119,7 @@ namespace MelneVel.DornevioFile
         {
             using (StreamWriter sw = _FileSystem.File.AppendText(_path))
             {
-                string s = string.Concat(_LinesToAppend);
-
-                sw.Write(s);
+                sw.Write(string.Concat(_LinesToAppend));
                 _LinesToAppend.Clear();
             }
         }
@@ -149,8 +147,7 @@ namespace MelneVel.DornevioFile
         {
             try
             {
-                var text = StreamConverter.ToString(stream);
-                _FileSystem.File.WriteAllText(_path, text);
+                _FileSystem.File.WriteAllText(_path, StreamConverter.ToString(stream));
                 return true;
             }
             catch (Exception)

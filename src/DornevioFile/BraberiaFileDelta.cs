@@ -37,8 +37,7 @@ namespace MelneVel.DornevioFile
         }
         public void Append(System.IO.Stream part)
         {
-            var bytes = StreamConverter.ToBytes(part);
-            Append(bytes);
+            Append(StreamConverter.ToBytes(part));
         }
     }
 }
